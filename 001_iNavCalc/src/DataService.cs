@@ -1,0 +1,101 @@
+using System;
+
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+using System.Net.Http;
+
+namespace iNavCalc
+{
+    public class DataService
+    {
+        public static async Task<object> getDataFromService(string param_method, string param_arg1, string param_arg2, string param_arg3, string param_arg4)
+        {
+            string resultStr = null;
+            try
+            {
+                string ws_url= "https://api.navservice.example/Prod?method=" + EncodeQueryValue(param_method) + "&arg1=" + EncodeQueryValue(param_arg1) +
+                    "&arg2=" + EncodeQueryValue(param_arg2) + "&arg3=" + EncodeQueryValue(param_arg3) + "&arg4=" + EncodeQueryValue(param_arg4);
+             
+                HttpResponseMessage response = await new HttpClient().GetAsync(ws_url);
+                if(response != null)
+                {
+                    string jsonString = response.Content.ReadAsStringAsync().Result;
+                    resultStr = jsonString;
+                  
+                }
+                
+
+            }
+            catch (Exception mainEx)
+            {
+                resultStr = "_error_ " + mainEx.Message;
+            }
+
+            return resultStr;
+        }
+
+        private static string EncodeQueryValue(string value)
+        {
+            return value == null ? string.Empty : Uri.EscapeDataString(value);
+        }
+
+
+
+        #region DEPRECATED
+        public static async Task<object> getDataFromService_AZURE(string param_method, string param_arg1, string param_arg2, string param_arg3, string param_arg4)
+        {
+            string resultStr = null;
+            try
+            {
+                string ws_url = "https://restservice.example/";
+
+                HttpClient client = new HttpClient();
+                client.BaseAddress = new Uri(ws_url);
+                
+                List<KeyValuePair<string, string>> paramList = new List<KeyValuePair<string, string>>();
+                paramList.Add(new KeyValuePair<string, string>("method", param_method));
+                paramList.Add(new KeyValuePair<string, string>("arg1", param_arg1));
+                paramList.Add(new KeyValuePair<string, string>("arg2", param_arg2));
+                paramList.Add(new KeyValuePair<string, string>("arg3", param_arg3));
+                paramList.Add(new KeyValuePair<string, string>("arg4", param_arg4));
+            
+                FormUrlEncodedContent paramContent = new FormUrlEncodedContent(paramList);
+                HttpResponseMessage response = client.PostAsync("api/wsFlyWrap/", paramContent).Result;
+
+                if(response != null)
+                {
+                    string jsonString = response.Content.ReadAsStringAsync().Result;
+                    resultStr = jsonString;
+                  
+                }
+                
+
+            }
+            catch (Exception mainEx)
+            {
+                resultStr = "_error_ " + mainEx.Message;
+            }
+
+            return resultStr;
+        }
+
+
+
+        #endregion
+
+
+
+
+
+
+    }
+
+
+
+
+
+
+
+
+    }
