@@ -14,7 +14,7 @@ namespace iNavCalc
             string resultStr = null;
             try
             {
-                string ws_url= "https://api.navservice.example/Prod?method=" + EncodeQueryValue(param_method) + "&arg1=" + EncodeQueryValue(param_arg1) +
+                string ws_url= (Environment.GetEnvironmentVariable("INAVCALC_SERVICE_URL") ?? "https://api.navservice.example/Prod") + "?method=" + EncodeQueryValue(param_method) + "&arg1=" + EncodeQueryValue(param_arg1) +
                     "&arg2=" + EncodeQueryValue(param_arg2) + "&arg3=" + EncodeQueryValue(param_arg3) + "&arg4=" + EncodeQueryValue(param_arg4);
              
                 HttpResponseMessage response = await new HttpClient().GetAsync(ws_url);
@@ -48,7 +48,7 @@ namespace iNavCalc
             string resultStr = null;
             try
             {
-                string ws_url = "https://restservice.example/";
+                string ws_url = Environment.GetEnvironmentVariable("INAVCALC_AZURE_URL") ?? "https://restservice.example/";
 
                 HttpClient client = new HttpClient();
                 client.BaseAddress = new Uri(ws_url);

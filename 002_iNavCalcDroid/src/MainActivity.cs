@@ -391,8 +391,8 @@ namespace iNavCalc.Droid
 				// N.B. This should produce results for use in PLOG WebView
 				string Msg = await Core.RequestPlogForWebView(ID,userEmail,result3);
 
-				// Any reply without "_error_" is treated as success.
-				if (!Msg.Contains("_error_"))
+				// Core returns every failure as "System_Error: ...", as in the route check above.
+				if (!Msg.Contains("System_Error"))
 				{
 					txtMsg.Text = "Done. Click \"Download files...\" for results.";
 
