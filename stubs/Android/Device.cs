@@ -104,8 +104,9 @@ namespace Android
 
 		void Obey(string[] words)
 		{
-			View view = words.Length < 2 ? null : Dialogs.Select(d => d.View).Append(activity.Content)
-				.Select(v => v.FindViewById<View>(Id(words[1]))).FirstOrDefault(v => v != null);
+			int id = words.Length < 2 ? 0 : Id(words[1]);
+			View view = id == 0 ? null : Dialogs.Select(d => d.View).Append(activity.Content)
+				.Select(v => v.FindViewById<View>(id)).FirstOrDefault(v => v != null);
 			switch (words[0])
 			{
 			case "type" when view is TextView text:
@@ -114,8 +115,8 @@ namespace Android
 			case "tap" when view != null:
 				view.PerformClick();
 				break;
-			case "tap" when menu.Items.Any(i => i.ItemId == Id(words[1])):
-				activity.OnOptionsItemSelected(menu.Items.First(i => i.ItemId == Id(words[1])));
+			case "tap" when menu.Items.FirstOrDefault(i => id != 0 && i.ItemId == id) is MenuItem item:
+				activity.OnOptionsItemSelected(item);
 				break;
 			case "pick" when view is Spinner spinner:
 				spinner.SetSelection(int.Parse(words[2]));
