@@ -115,7 +115,7 @@ namespace Android
 			case "tap" when view != null:
 				view.PerformClick();
 				break;
-			case "tap" when menu.Items.FirstOrDefault(i => id != 0 && i.ItemId == id) is MenuItem item:
+			case "tap" when menu.Items.FirstOrDefault(i => i.ItemId == id) is MenuItem item:
 				activity.OnOptionsItemSelected(item);
 				break;
 			case "pick" when view is Spinner spinner:
