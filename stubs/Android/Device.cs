@@ -150,7 +150,7 @@ namespace Android
 			{
 				return Enumerable.Empty<string>();
 			}
-			string name = resource.GetNestedType("Id").GetFields().FirstOrDefault(f => (int)f.GetValue(null) == view.Id)?.Name;
+			string name = Name("Id", view.Id);
 			string text = view is Spinner spinner ? spinner.Adapter?.Items[spinner.Selected] : (view as TextView)?.Text;
 			string colour = (view as TextView)?.TextColor is Android.Graphics.Color color ? " [" + color + "]" : "";
 			var lines = name == null ? new List<string>() : new List<string> { name + colour + (text == null ? "" : ": " + text) };
@@ -177,7 +177,7 @@ namespace Android
 
 		string Name(string kind, int id)
 		{
-			return resource.GetNestedType(kind).GetFields().First(f => (int)f.GetValue(null) == id).Name;
+			return resource.GetNestedType(kind).GetFields().FirstOrDefault(f => (int)f.GetValue(null) == id)?.Name;
 		}
 
 		internal View Inflate(int layoutId)
