@@ -28,11 +28,11 @@ namespace iNavCalc
             }
             if (resultStr != null && !resultStr.Contains("_error_"))
             {
-                resultStr = resultStr.Remove(0, 1);
-                resultStr = resultStr.Remove(resultStr.Length - 1, 1);
-                resultStr = resultStr.Replace(@"\", "");
                 try
                 {
+                    resultStr = resultStr.Remove(0, 1);
+                    resultStr = resultStr.Remove(resultStr.Length - 1, 1);
+                    resultStr = resultStr.Replace(@"\", "");
                     XDocument XDoc = XDocument.Parse(resultStr);
                     dataStr = XDoc.Descendants("Success").FirstOrDefault().Attribute("ID").Value;
                     if (dataStr.Length != 36)
@@ -76,11 +76,11 @@ namespace iNavCalc
             }
             if (resultStr != null && !resultStr.Contains("_error_"))
             {
-                resultStr = resultStr.Remove(0, 1);
-                resultStr = resultStr.Remove(resultStr.Length - 1, 1);
-                resultStr = resultStr.Replace(@"\", "");
                 try
                 {
+                    resultStr = resultStr.Remove(0, 1);
+                    resultStr = resultStr.Remove(resultStr.Length - 1, 1);
+                    resultStr = resultStr.Replace(@"\", "");
                     XDocument XDoc = XDocument.Parse(resultStr);
                     dataStr = XDoc.Descendants("Success").FirstOrDefault().Attribute("ID").Value;
                     if (dataStr.Length != 36)
@@ -126,11 +126,11 @@ namespace iNavCalc
             }
             if (resultStr != null && !resultStr.Contains("_error_"))
             {
-                resultStr = resultStr.Remove(0, 1);
-                resultStr = resultStr.Remove(resultStr.Length -1, 1);
-                resultStr = resultStr.Replace(@"\", "");
                 try
                 {
+                    resultStr = resultStr.Remove(0, 1);
+                    resultStr = resultStr.Remove(resultStr.Length -1, 1);
+                    resultStr = resultStr.Replace(@"\", "");
                     XDocument XDoc = XDocument.Parse(resultStr);
                     dataStr = XDoc.Descendants("Success").FirstOrDefault().Attribute("ROUTE").Value;
 
@@ -175,15 +175,23 @@ namespace iNavCalc
             }
             if (resultStr != null && !resultStr.Contains("_error_"))
             {
-                dataStr = resultStr.Remove(0, 1);
-                dataStr = dataStr.Remove(dataStr.Length -1, 1);
-                dataStr = dataStr.Replace(@"\", "");
-                XDocument XDoc = XDocument.Parse(dataStr);
-                user.isLoggedIn = (Convert.ToInt32(XDoc.Descendants("Success").FirstOrDefault().Attribute("IsUser").Value) > 0) ? true : false;
-                if (user.isLoggedIn)
+                try
                 {
-                    user.userName = XDoc.Descendants("Success").FirstOrDefault().Attribute("UserName").Value;
-                    user.userEmail = XDoc.Descendants("Success").FirstOrDefault().Attribute("UserEmail").Value;
+                    dataStr = resultStr.Remove(0, 1);
+                    dataStr = dataStr.Remove(dataStr.Length -1, 1);
+                    dataStr = dataStr.Replace(@"\", "");
+                    XDocument XDoc = XDocument.Parse(dataStr);
+                    user.isLoggedIn = (Convert.ToInt32(XDoc.Descendants("Success").FirstOrDefault().Attribute("IsUser").Value) > 0) ? true : false;
+                    if (user.isLoggedIn)
+                    {
+                        user.userName = XDoc.Descendants("Success").FirstOrDefault().Attribute("UserName").Value;
+                        user.userEmail = XDoc.Descendants("Success").FirstOrDefault().Attribute("UserEmail").Value;
+                    }
+                }
+                catch (Exception dataEx)
+                {
+                    user.isLoggedIn = false;
+                    user.errMsg = "System_Error: detail: " + dataEx.Message;
                 }
                 return user;
             }

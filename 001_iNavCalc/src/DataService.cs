@@ -14,10 +14,12 @@ namespace iNavCalc
             string resultStr = null;
             try
             {
-                string ws_url= (Environment.GetEnvironmentVariable("INAVCALC_SERVICE_URL") ?? "https://api.navservice.example/Prod") + "?method=" + EncodeQueryValue(param_method) + "&arg1=" + EncodeQueryValue(param_arg1) +
+                string ws_url= Environment.GetEnvironmentVariable("INAVCALC_SERVICE_URL") ?? "https://api.navservice.example/Prod";
+                // The arguments, a password among them, go in the POST body, not the URL that servers and proxies log
+                string ws_args= "method=" + EncodeQueryValue(param_method) + "&arg1=" + EncodeQueryValue(param_arg1) +
                     "&arg2=" + EncodeQueryValue(param_arg2) + "&arg3=" + EncodeQueryValue(param_arg3) + "&arg4=" + EncodeQueryValue(param_arg4);
              
-                HttpResponseMessage response = await new HttpClient().GetAsync(ws_url);
+                HttpResponseMessage response = await new HttpClient().PostAsync(ws_url, new StringContent(ws_args, System.Text.Encoding.UTF8, "application/x-www-form-urlencoded"));
                 if(response != null)
                 {
                     string jsonString = response.Content.ReadAsStringAsync().Result;

@@ -28,6 +28,14 @@ namespace iNavCalc.Droid
 		private string userEmail="";
 
 		/// <summary>
+		/// Android calls this one when it re-creates the dialog, e.g. after a rotation; the values
+		/// then come back from Arguments in OnCreate.
+		/// </summary>
+		public FragmentLogin()
+		{
+		}
+
+		/// <summary>
 		/// The values are copied once, so changes made in the activity while the dialog is open are
 		/// not seen here.
 		/// </summary>
@@ -37,11 +45,18 @@ namespace iNavCalc.Droid
 			userName = userNameIn;
 			userEmail = userEmailIn;
 			isLoggedIn = isLoggedInIn;
+			Arguments = new Bundle();
+			Arguments.PutString("userName", userName);
+			Arguments.PutString("userEmail", userEmail);
+			Arguments.PutBoolean("isLoggedIn", isLoggedIn);
 		}
 
 		public override void OnCreate(Bundle savedInstanceState)
 		{
 			base.OnCreate(savedInstanceState);
+			userName = Arguments.GetString("userName");
+			userEmail = Arguments.GetString("userEmail");
+			isLoggedIn = Arguments.GetBoolean("isLoggedIn");
 		}
 
 		public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
@@ -151,19 +166,19 @@ namespace iNavCalc.Droid
 								}
 								else
 								{
-									view.FindViewById<TextView>(Resource.Id.login_fragment_txtMsg).Text = "Invalid credentials. Click SIGN UP if forgotten.";	
+									// A failed call comes back as not signed in, with the reason in errMsg
+									view.FindViewById<TextView>(Resource.Id.login_fragment_txtMsg).Text = System.String.IsNullOrWhiteSpace(flyUserEntity.errMsg) ? "Invalid credentials. Click SIGN UP if forgotten." : flyUserEntity.errMsg;	
 									progressDialog.Dismiss ();
 								}					
 							}
-							catch
+							catch (System.Exception eggs)
 							{
-								// Fail silently
+								view.FindViewById<TextView>(Resource.Id.login_fragment_txtMsg).Text = "System Error: failed to validate user " + eggs.Message;
 							}
 							finally
 							{
 								// Runs on every path, including a failed or throwing validation,
-								// because the catch above swallows the error and leaves the
-								// message unchanged.
+								// because the catch above does not rethrow.
 								progressDialog.Dismiss ();
 							}
 						}

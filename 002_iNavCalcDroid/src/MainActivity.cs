@@ -405,9 +405,10 @@ namespace iNavCalc.Droid
 					this.FindViewById<TextView>(Resource.Id.results).SetTextColor(Android.Graphics.Color.Orange);
 				}
 			}
-			catch
+			catch (System.Exception eggs)
 			{
-				// Fail silently
+				txtMsg.Text = "System_Error: " + eggs.Message;
+				txtMsg.SetTextColor(Android.Graphics.Color.Red);
 			}
 			finally
 			{

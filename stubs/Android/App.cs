@@ -83,6 +83,7 @@ namespace Android.App
 		internal View View;
 
 		public Activity Activity { get; private set; }
+		public Bundle Arguments { get; set; }
 		public virtual void OnCreate(Bundle savedInstanceState) { }
 		public virtual View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState) { return null; }
 		public void StartActivity(Intent intent) { Activity.StartActivity(intent); }

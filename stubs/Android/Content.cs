@@ -129,7 +129,15 @@ namespace Android.Net
 
 namespace Android.OS
 {
-	public class Bundle { }
+	public class Bundle
+	{
+		readonly Dictionary<string, object> values = new Dictionary<string, object>();
+
+		public void PutString(string key, string value) { values[key] = value; }
+		public void PutBoolean(string key, bool value) { values[key] = value; }
+		public string GetString(string key) { return values.TryGetValue(key, out object value) ? (string)value : null; }
+		public bool GetBoolean(string key) { return values.TryGetValue(key, out object value) && (bool)value; }
+	}
 }
 
 namespace Android.Runtime

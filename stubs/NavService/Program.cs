@@ -1,8 +1,8 @@
 // Small working replacement of the nav web service that DataService calls: a console program on
-// HttpListener, bound to 127.0.0.1. GET /Prod?method=… and the deprecated POST /api/wsFlyWrap/
-// (the same fields form-encoded) go to one dispatch of the four methods; users and waypoints come
-// from users.txt and waypoints.txt beside it. Replies are the XML as a JSON string literal, and a
-// failure is a JSON string holding "_error_ " and the reason.
+// HttpListener, bound to 127.0.0.1. POST /Prod and the deprecated POST /api/wsFlyWrap/, each with
+// method and arg1… form-encoded in the body, go to one dispatch of the four methods; users and
+// waypoints come from users.txt and waypoints.txt beside it. Replies are the XML as a JSON string
+// literal, and a failure is a JSON string holding "_error_ " and the reason.
 using System.Collections.Concurrent;
 using System.Net;
 using System.Text;
@@ -45,11 +45,11 @@ public static class Service
         try
         {
             string call = request.HttpMethod + " " + request.Url.AbsolutePath.TrimEnd('/');
-            if (call != "GET /Prod" && call != "POST /api/wsFlyWrap")
+            if (call != "POST /Prod" && call != "POST /api/wsFlyWrap")
             {
                 throw new ArgumentException("no such resource: " + call);
             }
-            var fields = HttpUtility.ParseQueryString(request.HttpMethod == "POST" ? new StreamReader(request.InputStream).ReadToEnd() : request.Url.Query);
+            var fields = HttpUtility.ParseQueryString(new StreamReader(request.InputStream).ReadToEnd());
             reply = Dispatch(fields["method"], fields["arg1"], fields["arg2"], fields["arg3"]);
         }
         catch (Exception ex)

@@ -14,12 +14,18 @@ public static class Stand
 {
     public static readonly int Port = Start();
 
-    static int Start()
+    public static int FreePort()
     {
         var probe = new TcpListener(IPAddress.Loopback, 0);
         probe.Start();
         int port = ((IPEndPoint)probe.LocalEndpoint).Port;
         probe.Stop();
+        return port;
+    }
+
+    static int Start()
+    {
+        int port = FreePort();
         NavService.Service.Start(port);
         Environment.SetEnvironmentVariable("INAVCALC_SERVICE_URL", $"http://127.0.0.1:{port}/Prod");
         Environment.SetEnvironmentVariable("INAVCALC_AZURE_URL", $"http://127.0.0.1:{port}/");
@@ -84,6 +90,43 @@ public class CoreTests
         }
         finally
         {
+            Environment.SetEnvironmentVariable("INAVCALC_SERVICE_URL", url);
+        }
+    }
+
+    [Fact]
+    public async Task ReplyTooShortOrWithoutSuccess_IsSystemError()
+    {
+        string body = "\"";
+        int port = Stand.FreePort();
+        var listener = new HttpListener();
+        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+        listener.Start();
+        _ = Task.Run(async () =>
+        {
+            while (true)
+            {
+                HttpListenerContext context = await listener.GetContextAsync();
+                context.Response.OutputStream.Write(System.Text.Encoding.UTF8.GetBytes(body));
+                context.Response.Close();
+            }
+        });
+        string url = Environment.GetEnvironmentVariable("INAVCALC_SERVICE_URL");
+        Environment.SetEnvironmentVariable("INAVCALC_SERVICE_URL", $"http://127.0.0.1:{port}/");
+        try
+        {
+            Assert.Contains("System_Error", await Core.CreateNewWebViewEntry("a.khan@mail.example"));
+            Assert.Contains("System_Error", await Core.RequestPlogForWebView(Guid.NewGuid().ToString(), "a.khan@mail.example", "R"));
+            Assert.Contains("System_Error", await Core.RequestRouteCmdTriplets("jsmith", "EGLL LAM"));
+            Assert.Contains("System_Error", (await Core.validateFlyUser("jsmith", "Cessna172")).errMsg);
+            body = "\"<Fail/>\"";
+            user user = await Core.validateFlyUser("jsmith", "Cessna172");
+            Assert.False(user.isLoggedIn);
+            Assert.Contains("System_Error", user.errMsg);
+        }
+        finally
+        {
+            listener.Stop();
             Environment.SetEnvironmentVariable("INAVCALC_SERVICE_URL", url);
         }
     }
