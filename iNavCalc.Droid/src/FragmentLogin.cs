@@ -63,9 +63,9 @@ namespace iNavCalc.Droid
 		{
 			view = inflater.Inflate(Resource.Layout.layout_login, container, false);
 
-			Button btnTakeLoginCredentials = view.FindViewById<Button>(Resource.Id.login_fragment_signupBtn);
+			Button btnSignUp = view.FindViewById<Button>(Resource.Id.login_fragment_signupBtn);
 
-			btnTakeLoginCredentials.Click += delegate
+			btnSignUp.Click += delegate
 			{
 				// SIGN UP
 				Android.Net.Uri uri = Android.Net.Uri.Parse ("https://portal.example/Account/Login.aspx");

@@ -274,16 +274,16 @@ namespace iNavCalc.Droid
 
 					try
 					{
-						string usr=FindViewById<TextView>(Resource.Id.RouteCMD).Text;
+						string routeCmdStr=FindViewById<TextView>(Resource.Id.RouteCMD).Text;
 
 						// [1] This will parse the supplied route into the list
-						if (System.String.IsNullOrWhiteSpace(usr))
+						if (System.String.IsNullOrWhiteSpace(routeCmdStr))
 						{
 							txtMsg.Text = "Route is blank. Specify a valid route.";
 						}
 						else
 						{
-							string routeTriples = await Core.RequestRouteCmdTriplets(userName, usr);					
+							string routeTriples = await Core.RequestRouteCmdTriplets(userName, routeCmdStr);					
 
 							// This must come before the general "System_Error" test, which also
 							// matches this text and would hide the certificate message.
@@ -382,14 +382,14 @@ namespace iNavCalc.Droid
 
 			// The whole string is escaped so that separators and spaces survive as one data value;
 			// for example, "; " becomes "%3B%20".
-			string result3=System.Uri.EscapeDataString(routeTriples);
+			string overridesStr=System.Uri.EscapeDataString(routeTriples);
 
 			ProgressDialog progressDialog = ProgressDialog.Show (this, "Please wait...", "Finalising...", true);
 
 			try
 			{
 				// N.B. This should produce results for use in PLOG WebView
-				string Msg = await Core.RequestPlogForWebView(ID,userEmail,result3);
+				string Msg = await Core.RequestPlogForWebView(ID,userEmail,overridesStr);
 
 				// Core returns every failure as "System_Error: ...", as in the route check above.
 				if (!Msg.Contains("System_Error"))
