@@ -420,7 +420,6 @@ namespace iNavCalc.Droid
 
 		private void spinner_ItemSelected(object sender, AdapterView.ItemSelectedEventArgs e)
 		{
-			Spinner spinner = (Spinner)sender;
 			Android.Content.Res.Resources resource = Resources;
 
 			// Position 0 is the prompt and leaves the parameters unchanged. This matters because

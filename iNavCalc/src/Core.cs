@@ -181,7 +181,7 @@ namespace iNavCalc
                     dataStr = dataStr.Remove(dataStr.Length -1, 1);
                     dataStr = dataStr.Replace(@"\", "");
                     XDocument XDoc = XDocument.Parse(dataStr);
-                    user.isLoggedIn = (Convert.ToInt32(XDoc.Descendants("Success").FirstOrDefault().Attribute("IsUser").Value) > 0) ? true : false;
+                    user.isLoggedIn = Convert.ToInt32(XDoc.Descendants("Success").FirstOrDefault().Attribute("IsUser").Value) > 0;
                     if (user.isLoggedIn)
                     {
                         user.userName = XDoc.Descendants("Success").FirstOrDefault().Attribute("UserName").Value;

@@ -22,8 +22,7 @@ namespace iNavCalc
                 HttpResponseMessage response = await new HttpClient().PostAsync(ws_url, new StringContent(ws_args, System.Text.Encoding.UTF8, "application/x-www-form-urlencoded"));
                 if(response != null)
                 {
-                    string jsonString = response.Content.ReadAsStringAsync().Result;
-                    resultStr = jsonString;
+                    resultStr = response.Content.ReadAsStringAsync().Result;
                   
                 }
                 
@@ -67,8 +66,7 @@ namespace iNavCalc
 
                 if(response != null)
                 {
-                    string jsonString = response.Content.ReadAsStringAsync().Result;
-                    resultStr = jsonString;
+                    resultStr = response.Content.ReadAsStringAsync().Result;
                   
                 }
                 
